@@ -91,16 +91,26 @@ namespace Tests
         {
             var policeCar = AcceptFrom(Airport);
             var officer = Officer(policeCar);
-            Host.Drive("police3");
+            var detainee = Detainee;
+            var playerCar = Host.Drive("police3");
             Host.FollowRoute();
             Host.Tick(2);
 
+            // Another car of the player's, without the detainee, delivers nothing.
+            Host.GetOut();
+            Host.Drive("police");
+            Host.FollowRoute();
+            Host.Tick(1);
+            Assert.DoesNotContain("Detainee delivered", Output);
+
+            Host.GetOut();
+            Player.WarpIntoVehicle(playerCar, -1);
             Host.FollowRoute();
             Host.Tick(1);
 
             Assert.Contains("Detainee delivered", Output);
             Assert.Null(Host.Callout);
-            Assert.False(policeCar.IsPersistent || officer.IsPersistent);
+            Assert.False(policeCar.IsPersistent || officer.IsPersistent || detainee.IsPersistent);
             Assert.Null(Blip.Route);
         }
     }

@@ -158,9 +158,9 @@ namespace _briralor_Transport_Callouts.Callouts
             {
                 var playerVeh = Game.LocalPlayer.Character.CurrentVehicle;
                 var dropDist = playerVeh.DistanceTo(_jailLocation);
-                // Completion checks the player's current vehicle, not the detainee, so any vehicle
-                // within 10 units of the jail ends the call.
-                if (dropDist < 10f)
+                // Completion needs the detainee aboard the player's current vehicle within 10 units
+                // of the jail.
+                if (dropDist < 10f && _detainee.IsInVehicle(playerVeh, false))
                 {
                     Game.DisplayNotification("~g~Detainee delivered. Callout complete.");
                     End();
@@ -343,13 +343,13 @@ namespace _briralor_Transport_Callouts.Callouts
 
         public override void End()
         {
-            // Only the blips, officer and police car are released here; the detainee is not
-            // touched.
+            // The blips are deleted and the officer, police car and detainee released.
             base.End();
             if (_officerBlip != null && _officerBlip.Exists()) _officerBlip.Delete();
             if (_jailBlip != null && _jailBlip.Exists()) _jailBlip.Delete();
             if (_officer != null && _officer.Exists()) _officer.Dismiss();
             if (_officerVehicle != null && _officerVehicle.Exists()) _officerVehicle.Dismiss();
+            if (_detainee != null && _detainee.Exists()) _detainee.Dismiss();
         }
     }
 }
