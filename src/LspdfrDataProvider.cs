@@ -45,16 +45,15 @@ namespace _briralor_Transport_Callouts
             string region = GetRegionForZone(zoneCode);
             string[] preferred = GetPreferredAgencies(region, fallbackJurisdiction);
 
-            AgencyProfile available;
             foreach (string scriptName in preferred)
             {
-                if (!Agencies.TryGetValue(scriptName, out available))
+                if (!Agencies.TryGetValue(scriptName, out var agency))
                     continue;
                 // Agencies with an empty vehicle or ped list are skipped, because a profile is
                 // only useful if it can supply both.
-                if (available.Vehicles.Length == 0 || available.Peds.Length == 0)
+                if (agency.Vehicles.Length == 0 || agency.Peds.Length == 0)
                     continue;
-                return available;
+                return agency;
             }
 
             // A new default profile is built on each call, so callers may change it without
