@@ -10,9 +10,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// One test a job, run as the host runs the plug-in.
+    /// Each stage of the plug-in, from its start to the jail, run as the host runs it.
     /// </summary>
-    public class JobTests : WorldTest
+    public class EndToEndTests : WorldTest
     {
         private const float MetersPerMile = 1609.344f;
 
