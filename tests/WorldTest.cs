@@ -48,10 +48,10 @@ namespace Tests
 
         protected void ResetWorld()
         {
-            foreach (Entity entity in World.GetAllVehicles())
-                entity.Delete();
-            foreach (Entity entity in World.GetAllPeds().Where(p => p != Player))
-                entity.Delete();
+            foreach (var vehicle in World.GetAllVehicles())
+                vehicle.Delete();
+            foreach (var ped in World.GetAllPeds().Where(p => p != Player))
+                ped.Delete();
             while (Blip.Route != null)
                 Blip.Route.Delete();
             Console.SetOut(_output = new StringWriter());
